@@ -1,0 +1,5 @@
+namespace Celeste.Mod.ZSides;
+
+public class ZSidesModuleSession : EverestModuleSession
+{
+}
