@@ -31,7 +31,7 @@ public static class Entities
 
             Depth = 1;
             Add(talker = new TalkComponent(new Rectangle(-6, 16, 12, 8), Vector2.Zero, SwapActive));
-            light = new VertexLight(Vector2.Zero, Activated ? Color.Green : Color.Red, 1f, 8, 16);
+            Add(light = new VertexLight(Vector2.Zero, Activated ? Color.Green : Color.Red, 1f, 8, 16));
         }
 
         public override void Awake(Scene scene)
