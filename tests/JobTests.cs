@@ -136,7 +136,7 @@ public class JobTests
         InOrder(output, expected);
         Assert.DoesNotContain("CS_", output.Split("camera at")[^1]);
         Assert.Equal(endsNormal ? Player.StNormal : Player.StDummy, Engine.Scene.Tracker.GetEntity<Player>().StateMachine.State);
-        Assert.True(id != "cityEnd" || ((Level)Engine.Scene).Session.Dreaming);
+        Assert.True(id != "cityEnd" || (((Level)Engine.Scene).Session.Dreaming && Engine.Scene.Tracker.GetEntity<Bonfire>().CurrentMode == Bonfire.Mode.Lit));
     }
 
     [Theory]
