@@ -24,7 +24,7 @@ public static class Entities
 
         public Switch(EntityData data, Vector2 offset) : base(data.Position + offset)
         {
-            spritePath = "objects/" + "REMIXcontest26/welvitia/";
+            spritePath = "objects/REMIXcontest26/welvitia/";
             Identifier = data.Int("identifier", -1);
             Activated = data.Bool("startActivated");
             sprite = GFX.Game[spritePath + (Activated ? "on" : "off")];
@@ -166,8 +166,8 @@ public static class Entities
             var texture = GFX.Game["scenery/REMIXcontest26/welvitia/snowlessBridge"];
             for (int i = 0; i < Width; i += texture.Width)
             {
-                Rectangle val = new Rectangle(0, 0, texture.Width, texture.Height);
-                if (i + val.Width > Width) val.Width = (int)Width - i;
+                Rectangle clip = new Rectangle(0, 0, texture.Width, texture.Height);
+                if (i + clip.Width > Width) clip.Width = (int)Width - i;
                 Image image = new Image(texture);
                 image.Position = new Vector2(i, -8);
                 Add(image);
