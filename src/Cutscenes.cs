@@ -1,9 +1,7 @@
 using Celeste.Mod.Entities;
 using Microsoft.Xna.Framework;
 using Monocle;
-using System;
 using System.Collections;
-using System.Linq;
 
 namespace Celeste.Mod.ZSides;
 
@@ -149,10 +147,7 @@ public static class Cutscenes
 
             level.Session.SetFlag("welvitia_remix_labreveal", true);
             yield return 1.5f;
-            yield return Textbox.Say("welvitia_remix_lab1", new Func<IEnumerator>[]
-            {
-                NameReveal
-            });
+            yield return Textbox.Say("welvitia_remix_lab1", NameReveal);
 
             while (alpha < 1)
             {
@@ -216,10 +211,7 @@ public static class Cutscenes
 
             level.Session.SetFlag("welvitia_remix_labreveal", true);
             yield return 1;
-            yield return Textbox.Say("welvitia_remix_lab2", new Func<IEnumerator>[]
-            {
-                NameReveal
-            });
+            yield return Textbox.Say("welvitia_remix_lab2", NameReveal);
 
             while (alpha < 1)
             {
@@ -261,10 +253,7 @@ public static class Cutscenes
         {
             if(level.Session.GetFlag("welvitia_remix_templefell")) EndCutscene(level);
             yield return 2;
-            yield return Textbox.Say("welvitia_remix_afterfall", new Func<IEnumerator>[]
-            {
-                SpookySound
-            });
+            yield return Textbox.Say("welvitia_remix_afterfall", SpookySound);
             yield return player.DummyWalkTo(player.Position.X + 16);
             EndCutscene(level);
         }
@@ -324,21 +313,17 @@ public static class Cutscenes
 
         public IEnumerator Cutscene(Level level)
         {
-            yield return Textbox.Say("welvitia_remix_ecco2", new Func<IEnumerator>[]
-            {
-                VortexZoom,
-                PlayerZoom
-            });
+            yield return Textbox.Say("welvitia_remix_ecco2", VortexZoom, PlayerZoom);
             EndCutscene(level);
         }
         public IEnumerator VortexZoom()
         {
-            yield return CutsceneEntity.CameraTo(CutsceneNode.Find("REMIXcontest26/welvitia_queen").Position, 3);
+            yield return CameraTo(CutsceneNode.Find("REMIXcontest26/welvitia_queen").Position, 3);
             yield return 0.5f;
         }
         public IEnumerator PlayerZoom()
         {
-            yield return CutsceneEntity.CameraTo(CutsceneNode.Find("REMIXcontest26/welvitia_player").Position, 3);
+            yield return CameraTo(CutsceneNode.Find("REMIXcontest26/welvitia_player").Position, 3);
         }
     }
 
